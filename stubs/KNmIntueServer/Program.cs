@@ -18,7 +18,7 @@ namespace KNmIntueServer
             KNmIntueWCF.Ejecutar(KNmIntueWCF.Comando(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "kactus.sql")), null, 0));
 
             var host = new ServiceHost(typeof(KNmIntueWCF));
-            host.AddServiceEndpoint(typeof(KNmIntueBD.ServiceReference.IKNmIntueWCF), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(KNmIntueBD.ServiceReference.IKNmIntueWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + args[0] + "/KNmIntueWCF");
             host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             host.Open();

@@ -5,7 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using KNmIntueBD;
 using Xunit;
@@ -84,6 +86,16 @@ namespace KNmIntueBD.Tests
             return (object[])datos;
         }
 
+        //Una llamada que el servidor termina cuando el cliente ya dejó de esperarla:
+        //poner 'lento' en NOM_EMPR tarda unos segundos y el canal de KNmIntue espera solo uno.
+        private static void Lento(KNmIntue pNomina)
+        {
+            Sql(pNomina, "CREATE VIEW IF NOT EXISTS LENTA AS WITH RECURSIVE c(n) AS (SELECT 1 UNION ALL SELECT n + 1 FROM c WHERE n < 5000000) SELECT count(*) AS n FROM c;"
+                + " CREATE TRIGGER IF NOT EXISTS LENTO AFTER UPDATE ON EMPRESAS WHEN NEW.NOM_EMPR = 'lento' BEGIN SELECT n FROM LENTA; END");
+            var canal = (IContextChannel)typeof(KNmIntue).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pNomina);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
         private static DataTable Tabla(object pPaquete)
         {
             var datos = new DataSet();
@@ -102,8 +114,16 @@ namespace KNmIntueBD.Tests
         {
             object usuario;
             string pStError;
-            Assert.Equal(1, Conectar().ProgramLogin(new object[] { "ADMIN", "otra" }, out usuario, out pStError));
+            var nomina = Conectar();
+            Assert.Equal(1, nomina.ProgramLogin(new object[] { "ADMIN", "otra" }, out usuario, out pStError));
             Assert.Equal("Usuario o clave no válidos", pStError);
+
+            //Caído el servidor, la entrada falla con el error de la comunicación:
+            g_Servidor.Dispose();
+            int sinServidor = nomina.ProgramLogin(new object[] { "ADMIN", "kactus" }, out usuario, out pStError);
+            g_Servidor.Iniciar();
+            Assert.Equal(1, sinServidor);
+            Assert.NotEqual("", pStError);
         }
 
         [Fact]
@@ -122,6 +142,10 @@ namespace KNmIntueBD.Tests
             string pStError;
             Assert.Equal(1, nomina.EjecutarSQL(new object[] { "SELECT * FROM NO_EXISTE" }, out datos, out pStError));
             Assert.Contains("NO_EXISTE", pStError);
+
+            //Agotado el tiempo, la sentencia que el servidor ya ejecuta no se envía otra vez:
+            Lento(nomina);
+            Assert.Throws<COMException>(() => nomina.EjecutarSQL(new object[] { "UPDATE EMPRESAS SET NOM_EMPR = 'lento' WHERE COD_EMPR = 2" }, out datos, out pStError));
         }
 
         [Fact]
@@ -195,6 +219,14 @@ namespace KNmIntueBD.Tests
             var despues = Registros(midas, "EMPRESAS", -1, out filas);
             Assert.Equal("Empresa cambiada", despues.Rows[0]["NOM_EMPR"]);
             Assert.Equal("Empresa nueva", despues.Rows[filas - 1]["NOM_EMPR"]);
+
+            //Agotado el tiempo, el delta que el servidor ya aplica no se envía otra vez:
+            Lento((KNmIntue)midas);
+            despues.AcceptChanges();
+            despues.Rows[0]["NOM_EMPR"] = "lento";
+            delta = new MemoryStream();
+            despues.DataSet.GetChanges().WriteXml(delta, XmlWriteMode.DiffGram);
+            Assert.Throws<COMException>(() => midas.AS_ApplyUpdates("EMPRESAS", delta.ToArray(), -1, out errores, ref pOwnerData));
         }
 
         [Fact]

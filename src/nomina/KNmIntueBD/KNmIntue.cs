@@ -88,16 +88,7 @@ namespace KNmIntueBD
             catch (System.TimeoutException t)
             {
                 InicializaServer();
-                var ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (ret == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return ret;
-                }
+                throw new COMException(t.GetType().FullName + Message);
             }
             catch (System.Exception e)
             {
@@ -312,13 +303,13 @@ namespace KNmIntueBD
             {
                 p_data_out = 0;
                 p_txtError = comex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException t)
             {
                 p_data_out = 0;
                 p_txtError = t.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception e)
             {
@@ -519,12 +510,7 @@ namespace KNmIntueBD
             {
                 InicializaServer();
 
-                paramin = (Object[])pDataIN;
-
-                object[] out_data;
-                int ret = com.EjecutarSQL((Object[])paramin, out out_data, out pStError);
-                pDataOUT = out_data;
-                return ret;
+                throw new COMException(t.GetType().FullName + "  " + Message);
             }
             catch (System.Exception e)
             {
