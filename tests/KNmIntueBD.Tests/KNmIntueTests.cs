@@ -222,7 +222,6 @@ namespace KNmIntueBD.Tests
 
             //Agotado el tiempo, el delta que el servidor ya aplica no se envía otra vez:
             Lento((KNmIntue)midas);
-            despues.AcceptChanges();
             despues.Rows[0]["NOM_EMPR"] = "lento";
             delta = new MemoryStream();
             despues.DataSet.GetChanges().WriteXml(delta, XmlWriteMode.DiffGram);
