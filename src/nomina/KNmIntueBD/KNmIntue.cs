@@ -28,7 +28,7 @@ namespace KNmIntueBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_StServidor, g_StServicio);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -38,16 +38,16 @@ namespace KNmIntueBD
         /********************************************/
 
         //appServer:
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIntueWCF>(valueA, valueB).Channel;
+            g_StServidor = pStServidor;
+            g_StServicio = pStServicio;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIntueWCF>(pStServidor, pStServicio).Channel;
         }
 
 
-        string g_valueA;
-        string g_valueB;
+        string g_StServidor;
+        string g_StServicio;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 
