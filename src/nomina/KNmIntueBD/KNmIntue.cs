@@ -237,7 +237,7 @@ namespace KNmIntueBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); ;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -247,7 +247,7 @@ namespace KNmIntueBD
             {
                 InicializaServer();
 
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); ;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException t)
             {
@@ -407,9 +407,8 @@ namespace KNmIntueBD
         {
             try
             {
-                object[] in_data = (object[])pArrPrograma;
                 object[] out_data;
-                com.BuscarPathProgramaArreglo((Object[])in_data, pStParams, pStTipUsua, pStCodUsua, out out_data);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out out_data);
                 pDataOUT = out_data;
             }
             catch (System.ServiceModel.FaultException f)
@@ -434,8 +433,7 @@ namespace KNmIntueBD
         {
             try
             {
-                object[] in_data = (object[])pDataIN;
-                return com.GenerarRMT((Object[])in_data);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -459,8 +457,7 @@ namespace KNmIntueBD
         {
             try
             {
-                object[] in_data = (object[])pDataIN;
-                com.AsignaEmpresa((Object[])in_data);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -487,7 +484,7 @@ namespace KNmIntueBD
             {
                 paramin = (Object[])pDataIN;
                 object[] out_data;
-                int ret = com.EjecutarSQL((Object[])paramin, out out_data, out pStError);
+                int ret = com.EjecutarSQL(paramin, out out_data, out pStError);
                 pDataOUT = out_data;
                 return ret;
             }
@@ -502,7 +499,7 @@ namespace KNmIntueBD
                 paramin = (Object[])pDataIN;
 
                 object[] out_data;
-                int ret = com.EjecutarSQL((Object[])paramin, out out_data, out pStError);
+                int ret = com.EjecutarSQL(paramin, out out_data, out pStError);
                 pDataOUT = out_data;
                 return ret;
             }
